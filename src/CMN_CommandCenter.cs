@@ -514,7 +514,17 @@ namespace CMN_Command
 
         public virtual bool CheckAddCommand(ICommand cmd)
         {
-            return true;
+            lock (m_ObjSync)
+            {
+                foreach (ICommandRule cmdRule in m_QueueCmdRule)
+                {
+                    if (cmdRule.CheckCommand(cmd) == false)
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            }
         }
 
         public ExceptionCallback ExceptionCallback { get; set; }
