@@ -2,7 +2,7 @@ namespace CMN_Command
 {
     using System.Collections.Generic;
     using System.Runtime.Serialization;
-    using System.Runtime.Serialization.Formatters.Soap;
+    using System.Runtime.Serialization.Formatters.Binary;
     using System.IO;
 
     #region CMN_CommandMacro
@@ -79,7 +79,7 @@ namespace CMN_Command
         /// <returns></returns>
         public bool ReadMacro(string strMacroFile)
         {
-            IFormatter formatter = new SoapFormatter();
+            IFormatter formatter = new BinaryFormatter();
             using (Stream stream = new FileStream(strMacroFile, FileMode.Open))
             {
                 int nCount = (int)formatter.Deserialize(stream);
@@ -92,7 +92,7 @@ namespace CMN_Command
                     m_ListMacroCmds.Add(cmd);
                 }
             }
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace CMN_Command
         /// <returns></returns>
         public bool WriteMacro(string strMacroFile)
         {
-            IFormatter formatter = new SoapFormatter();
+            IFormatter formatter = new BinaryFormatter();
             using (Stream stream = new FileStream(strMacroFile, FileMode.OpenOrCreate))
             {
                 int nCount = m_ListMacroCmds.Count;
@@ -114,7 +114,7 @@ namespace CMN_Command
                 }
             }
 
-            return false;
+            return true;
         }
 
         public ICommandCenter CommandCenter
