@@ -180,7 +180,7 @@ namespace CMN_Command.Tests
             WaitRuns(1);
             m_Center.Undo();
             WaitRuns(1);
-            Assert.Equal(new[] { "undo c", "undo a" }, Runs().Skip(Runs().Count - 2));
+            Assert.Equal(new[] { "do a", "do b", "undo b", "do b", "undo b", "do c", "undo c", "undo a" }, Runs());
             Assert.False(m_Center.IsCanUndo);
         }
 
