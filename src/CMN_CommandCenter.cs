@@ -166,6 +166,8 @@ namespace CMN_Command
             if (m_CmdThread == null)
             {
                 m_bCmdThreadRun = true;
+                m_EventKillCommand.Reset();
+                m_EventFinishCommand.Reset();
                 m_CmdThread = new Thread(new ThreadStart(Work_ExcuteCommand));
                 m_CmdThread.CurrentUICulture = Thread.CurrentThread.CurrentUICulture;
                 m_CmdThread.Start();
@@ -185,6 +187,10 @@ namespace CMN_Command
 
                 // Give the thread a chance to exit normally.
                 bool success = m_EventFinishCommand.WaitOne(2000);
+                if (success == false)
+                {
+                    m_CmdThread.Abort();
+                }
 
                 m_CmdThread = null;
 
@@ -216,6 +222,10 @@ namespace CMN_Command
                         }
                         CMN_ExceptionMonitor.ClearException();
                         cmdExcuting = GetCommand();  //get a command from commandqueue for execute
+                        if (cmdExcuting == null)
+                        {
+                            break;
+                        }
                         m_bIdle = false;
 
                         PreExcute(cmdExcuting);                        

@@ -1,5 +1,6 @@
 namespace CMN_Command
 {
+    using System;
     using System.Collections.Generic;
     using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
@@ -80,8 +81,10 @@ namespace CMN_Command
         public bool ReadMacro(string strMacroFile)
         {
             IFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new MacroValueBinder();
             using (Stream stream = new FileStream(strMacroFile, FileMode.Open))
             {
+                m_ListMacroCmds.Clear();
                 int nCount = (int)formatter.Deserialize(stream);
                 int nMacroType = 0;
                 for (int i=0; i<nCount; i++)
@@ -103,7 +106,7 @@ namespace CMN_Command
         public bool WriteMacro(string strMacroFile)
         {
             IFormatter formatter = new BinaryFormatter();
-            using (Stream stream = new FileStream(strMacroFile, FileMode.OpenOrCreate))
+            using (Stream stream = new FileStream(strMacroFile, FileMode.Create))
             {
                 int nCount = m_ListMacroCmds.Count;
                 formatter.Serialize(stream, nCount);
@@ -123,6 +126,24 @@ namespace CMN_Command
             set { m_CommandCenter = value; }
         }
         #endregion
+
+        /// <summary>
+        /// lets a macro file build only the plain values that commands write (numbers, flags,
+        /// text, dates); any other type in the file stops the read
+        /// </summary>
+        private sealed class MacroValueBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = typeof(int).Assembly.GetType(typeName);
+                if (type == null || (type.IsPrimitive == false && type != typeof(string)
+                    && type != typeof(decimal) && type != typeof(DateTime)))
+                {
+                    throw new SerializationException("a macro file may not hold the type " + typeName);
+                }
+                return type;
+            }
+        }
 
         #region member variable
         private bool m_bRecord = false;

@@ -153,6 +153,40 @@ namespace CMN_Command.Tests
         }
 
         [Fact]
+        public void StoppedCenterRunsAgainAfterStartWithOneThread()
+        {
+            ManualResetEventSlim started = new ManualResetEventSlim();
+            Send("busy", true, () => { started.Set(); Thread.Sleep(200); });
+            Assert.True(started.Wait(5000));
+            m_Center.Stop();
+            WaitRuns(1);
+            m_Center.Start();
+            Send("a");
+            WaitRuns(1);
+            Send("b");
+            WaitRuns(1);
+
+            ManualResetEventSlim gate = new ManualResetEventSlim();
+            Thread worker = null;
+            started.Reset();
+            Send("stuck", true, () => { worker = Thread.CurrentThread; started.Set(); gate.Wait(); });
+            Assert.True(started.Wait(5000));
+            m_Center.Stop();
+            try
+            {
+                Assert.True(worker.Join(5000), "the stopped center's thread still runs");
+            }
+            finally
+            {
+                gate.Set();
+            }
+            m_Center.Start();
+            Send("c");
+            WaitRuns(2);
+            Assert.Equal(new[] { "do busy", "do a", "do b", "do stuck", "do c" }, Runs());
+        }
+
+        [Fact]
         public void UndoAndRedoGoThroughTheHistory()
         {
             Send("a");
