@@ -388,13 +388,13 @@ namespace CMN_Command
                     int result = WaitHandle.WaitAny(waithandles);
                     if (result == 1) // m_EventKillCommand.
                     {
-                        ExportCenter.Stop();
                         m_bCmdThreadRun = false;
                     }
                 }
                 
                 
             } while (m_bCmdThreadRun == true);
+            ExportCenter.Stop();
             m_EventFinishCommand.Set();
         }
 

@@ -160,6 +160,7 @@ namespace CMN_Command.Tests
             Assert.True(started.Wait(5000));
             m_Center.Stop();
             WaitRuns(1);
+            Assert.Equal(1, m_Export.Stops);
             m_Center.Start();
             Send("a");
             WaitRuns(1);
