@@ -81,7 +81,7 @@ namespace CMN_Command
                         }
                         else
                         {
-                            if (m_CommandCompose.Type == 0)
+                            if (m_CommandCompose.Type == (int)CommandSendMode.Normal)
                             {
                                 m_CommandList.Add(cmd);
                             }
